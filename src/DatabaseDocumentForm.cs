@@ -57,8 +57,9 @@ public sealed class DatabaseDocumentForm : SharedFileDocumentForm
         {
             var values = new object[reader.FieldCount];
             reader.GetValues(values);
-            // Nulls become empty strings so the cell shows blank text instead of a DBNull value.
-            grid.Rows.Add(values.Select(value => value is DBNull ? string.Empty : value).ToArray());
+            // Nulls become null: the cell shows blank text, and sorting can compare null with any value,
+            // where DBNull or an empty string beside numbers throws.
+            grid.Rows.Add(values.Select(value => value is DBNull ? null : value).ToArray());
         }
         // The count is taken after loading with user row adding off, so it equals the rows read,
         // e.g. "Orders (1,204)".

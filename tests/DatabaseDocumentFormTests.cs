@@ -40,7 +40,8 @@ public class DatabaseDocumentFormTests
         Assert.Equal(new[] { "Orders (2)", "a\"b (1)", "File properties" }, Titles(tabs));
         var grid = (DataGridView)tabs.TabPages[0].Controls[0];
         Assert.Equal(new[] { "id", "note" }, grid.Columns.Cast<DataGridViewColumn>().Select(column => column.HeaderText));
-        Assert.Equal("", grid.Rows[0].Cells[1].Value);
+        Assert.Null(grid.Rows[0].Cells[1].Value);
+        Assert.Equal("", grid.Rows[0].Cells[1].FormattedValue);
     }
 
     [Fact]
