@@ -28,7 +28,7 @@ public sealed class DatabaseDocumentForm : SharedFileDocumentForm
             await using var connection = new SqliteConnection(builder.ToString());
             await connection.OpenAsync();
             await using var command = connection.CreateCommand();
-            command.CommandText = "SELECT name FROM sqlite_master WHERE type = 'table' AND name NOT LIKE 'sqlite_%' ORDER BY name";
+            command.CommandText = "SELECT name FROM sqlite_master WHERE type = 'table' AND name NOT LIKE 'sqlite\\_%' ESCAPE '\\' ORDER BY name";
             await using var tables = await command.ExecuteReaderAsync();
             var names = new List<string>();
             while (await tables.ReadAsync()) names.Add(tables.GetString(0));
