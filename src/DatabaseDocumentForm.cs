@@ -63,7 +63,6 @@ public sealed class DatabaseDocumentForm : SharedFileDocumentForm
         }
         // The count is taken after loading with user row adding off, so it equals the rows read,
         // e.g. "Orders (1,204)".
-        TabPage tab = new($"{tableName} ({grid.Rows.Count:N0})") { Controls = { grid } };
-        _tabs.TabPages.Add(tab);
+        _tabs.TabPages.Add(new TabPage($"{tableName} ({grid.Rows.Count:N0})") { Controls = { grid } });
     }
 }
